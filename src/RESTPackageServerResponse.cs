@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -6,6 +7,21 @@ using System.Xml.Serialization;
 
 namespace Office_2010_Starter_Offline_Setup_Tool
 {
+    [Serializable]
+    [XmlType(AnonymousType = true)]
+    [XmlRoot("PackageProperties", IsNullable = false)]
+    [DesignerCategory("code")]
+    [DebuggerStepThrough]
+    public class PackagePropertiesStruct
+    {
+        [XmlAttributeAttribute("ProductId")]
+        public string ProductId;
+
+        [XmlArray("Files")]
+        [XmlArrayItem("File", IsNullable = false)]
+        public List<PackagePropertiesFileStruct> Files = new List<PackagePropertiesFileStruct>();
+    }
+
     [Serializable]
     [XmlType(AnonymousType = true)]
     [DesignerCategory("code")]
