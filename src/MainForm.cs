@@ -223,6 +223,10 @@ namespace Office_2010_Starter_Offline_Setup_Tool
                 MessageBox.Show(string.Format("Unable to download the {0} file.\nError details: {1}", PackagePropertiesXMLFileName, Exc.Message), "Download error");
                 return;
             }
+            finally
+            {
+                PackagePropertiesDownloadClient.Dispose();
+            }
 
             // Convert the XML data to a struct
             PackagePropertiesStruct PackageProperties = null;
@@ -248,8 +252,11 @@ namespace Office_2010_Starter_Offline_Setup_Tool
                     return;
             }
 
-            // If there is a previously downloaded PackageProperties
-            FileInfo PreviousPackagePropertiesFileInfo = new FileInfo(Path.Combine(DestinationFolderInfo.FullName, PackagePropertiesXMLFileName));
+            // If there is a previously downloaded PackageProperties (saved where the new one will be)
+            String PreviousPackagePropertiesPath = GetDestinationPath(DestinationFolderInfo, FolderStructureType, PackageProperties.ProductId, RelativeRootEnum.PackageRoot, PackagePropertiesXMLFileName);
+            if (PreviousPackagePropertiesPath == null)
+                return;
+            FileInfo PreviousPackagePropertiesFileInfo = new FileInfo(PreviousPackagePropertiesPath);
             if (PreviousPackagePropertiesFileInfo.Exists)
             {
                 // Convert the XML data to a struct
@@ -488,6 +495,7 @@ namespace Office_2010_Starter_Offline_Setup_Tool
         private void FileDownloadCompleted(object sender, AsyncCompletedEventArgs EventArgs)
         {
             DownloadTaskProperties TaskProperties = (DownloadTaskProperties)EventArgs.UserState;
+            ((WebClient)sender).Dispose();
             if (EventArgs.Cancelled || EventArgs.Error != null)
             {
                 FileInfo ExistingFileInfo = null;
