@@ -252,11 +252,13 @@ namespace Office_2010_Starter_Offline_Setup_Tool
                     return;
             }
 
-            // If there is a previously downloaded PackageProperties (saved where the new one will be)
-            String PreviousPackagePropertiesPath = GetDestinationPath(DestinationFolderInfo, FolderStructureType, PackageProperties.ProductId, RelativeRootEnum.PackageRoot, PackagePropertiesXMLFileName);
-            if (PreviousPackagePropertiesPath == null)
+            // Obtain the destination path for the downloaded PackageProperties.xml file
+            String PackagePropertiesDestinationPath = GetDestinationPath(DestinationFolderInfo, FolderStructureType, PackageProperties.ProductId, RelativeRootEnum.PackageRoot, PackagePropertiesXMLFileName);
+            if (PackagePropertiesDestinationPath == null)
                 return;
-            FileInfo PreviousPackagePropertiesFileInfo = new FileInfo(PreviousPackagePropertiesPath);
+
+            // If there is a previously downloaded PackageProperties (saved at that same path)
+            FileInfo PreviousPackagePropertiesFileInfo = new FileInfo(PackagePropertiesDestinationPath);
             if (PreviousPackagePropertiesFileInfo.Exists)
             {
                 // Convert the XML data to a struct
@@ -345,8 +347,6 @@ namespace Office_2010_Starter_Offline_Setup_Tool
                 }
             }
 
-            // Obtain the destination path for the downloaded PackageProperties.xml file
-            String PackagePropertiesDestinationPath = GetDestinationPath(DestinationFolderInfo, FolderStructureType, PackageProperties.ProductId, RelativeRootEnum.PackageRoot, PackagePropertiesXMLFileName);
             // Create the destination folder if it doesn't exists
             if (!AutoCreateFolderFromFilePath(PackagePropertiesDestinationPath))
                 return;
