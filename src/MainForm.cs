@@ -119,7 +119,6 @@ namespace Office_2010_Starter_Offline_Setup_Tool
         }
 
         private void LockControls(bool Action)
-
         {
             DestinationFolderTextBox.Enabled = !Action;
             DestinationFolderBrowseButton.Enabled = !Action;
